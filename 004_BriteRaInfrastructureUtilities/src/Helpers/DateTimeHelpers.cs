@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BriteRa.Infrastructure.Utilities.Helpers
+{
+    public static class DateTimeHelpers
+    {
+        #region Private Properties
+        private static List<TimeZoneInfo> _timeZones => TimeZoneInfo.GetSystemTimeZones().ToList();
+        #endregion
+
+        #region Public Static Methods
+        public static TimeZoneInfo GetTimeZoneInfo(double utcOffsetHours)
+        {
+            return _timeZones.FirstOrDefault(x => x.BaseUtcOffset == TimeSpan.FromHours(utcOffsetHours));
+        }
+        #endregion
+
+        #region Public Properties
+        public static DateTime UtcNowToPR => ConvertToPRTimezone(DateTime.UtcNow);
+        #endregion
+
+        #region Public Methods
+        public static DateTime ConvertToPRTimezone(DateTime dateTime)
+        {
+            return TimeZoneInfo.ConvertTime(dateTime, GetTimeZoneInfo(utcOffsetHours: -4));
+        }
+        #endregion
+    }
+}

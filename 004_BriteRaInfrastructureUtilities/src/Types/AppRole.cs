@@ -1,0 +1,13 @@
+namespace BriteRa.Infrastructure.Utilities.Types
+{
+    /// <summary>
+    /// Numeric values follow declaration order, so reordering changes stored values.
+    /// </summary>
+    public enum AppRole
+    {
+        Admin,
+        Manager,
+        Basic,
+        Power
+    }
+}

@@ -1,0 +1,7 @@
+namespace BriteRa.Infrastructure.Utilities.Types
+{
+    public class AzureAuthResponse
+    {
+        public string Access_Token { get; set; }
+    }
+}
