@@ -5,6 +5,7 @@ using BriteRa.Services.SqlServer.Models;
 using BriteRa.Services.SqlServer.Repositories;
 using BriteRa.Services.SqlServer.Sharding;
 using Microsoft.Data.SqlClient;
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Migrations.Operations;
@@ -42,7 +43,8 @@ public class TestMigration : Migration
 
 public class SqlServerTests : IDisposable
 {
-    private readonly string _path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.db");
+    private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
+    private string _path => Path.Combine(_folder, "notes.db");
 
     public SqlServerTests()
     {
@@ -50,7 +52,11 @@ public class SqlServerTests : IDisposable
         context.Database.EnsureCreated();
     }
 
-    public void Dispose() => File.Delete(_path);
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        Directory.Delete(_folder, true);
+    }
 
     private GenericRepository<Note, NotesContext> Repository() => new(new NotesContext(_path));
 

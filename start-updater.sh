@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# Starts the Updater under Mono on the current DISPLAY against the stand-in API server, from a run
+# folder holding the host stand-ins. Arguments pass through to the Updater, for example
+# "forceupdate sidekickversion:1.0.0.0". RELEASES names the server's releases folder.
+set -euo pipefail
+root=$(cd "$(dirname "$0")" && pwd)
+updater="$root/001_CyteNiaToolsSidekickUpdater/src/bin/Debug/net48"
+server="$root/stubs/ApiServer/bin/Debug/net10.0"
+
+if [ ! -f "$updater/Updater.exe" ] || [ ! -f "$server/ApiServer.dll" ]; then
+    dotnet build "$root/CyteNia.sln" >&2
+fi
+
+run=$(mktemp -d)
+cp -r "$updater/." "$root/stubs/host/." "$run/"
+ln -s "$run/edicloud" "$run/edicloud:"
+releases=${RELEASES:-$root/stubs/ApiServer/releases}
+mkdir -p "$releases"
+
+dotnet "$server/ApiServer.dll" --contentRoot "$server" --Releases "$releases" &
+server_pid=$!
+trap 'kill $server_pid 2>/dev/null; rm -rf "$run"' EXIT
+for _ in $(seq 100); do
+    (exec 3<>/dev/tcp/localhost/5187) 2>/dev/null && break
+    sleep 0.1
+done
+
+cd "$run"
+MONO_IOMAP=all mono Updater.exe "$@"

@@ -1,0 +1,107 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using Xunit;
+
+namespace Tests;
+
+/// <summary>
+/// Runs the real Updater under Mono through README's start script, against the stand-in server, on
+/// the DISPLAY that xvfb-run gives the test run.
+/// </summary>
+public class UpdaterTests : IDisposable
+{
+    // Mono's common application data folder, where MONO_IOMAP puts the Updater's download folder.
+    private const string DownloadFolder = "/usr/share/VelroTia/Cytenia Sidekick";
+
+    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    private readonly string _releases = Directory.CreateTempSubdirectory().FullName;
+    private readonly ConcurrentQueue<string> _output = new();
+    private readonly List<string> _downloads = new();
+    private Process _script;
+
+    private static string FindRoot(string folder) =>
+        File.Exists(Path.Combine(folder, "CyteNia.sln")) ? folder : FindRoot(Path.GetDirectoryName(folder));
+
+    public void Dispose()
+    {
+        // Ending the Updater lets the start script stop its server and remove its run folder.
+        if (_script is { HasExited: false })
+        {
+            Process.Start("pkill", $"-P {_script.Id} mono").WaitForExit();
+            if (!_script.WaitForExit(30_000))
+                _script.Kill(true);
+        }
+
+        Directory.Delete(_releases, true);
+        _downloads.ForEach(File.Delete);
+    }
+
+    private string Release(string version)
+    {
+        var name = $"Cytenia Sidekick {version}.msi";
+        File.WriteAllBytes(Path.Combine(_releases, name), Enumerable.Range(0, 300_000).Select(i => (byte)(i * 7)).ToArray());
+        _downloads.Add(Path.Combine(DownloadFolder, name));
+        return name;
+    }
+
+    private void Start(params string[] args)
+    {
+        var info = new ProcessStartInfo("bash") { RedirectStandardOutput = true, RedirectStandardError = true };
+        info.ArgumentList.Add(Path.Combine(Root, "start-updater.sh"));
+        args.ToList().ForEach(info.ArgumentList.Add);
+        info.Environment["RELEASES"] = _releases;
+        _script = Process.Start(info);
+        _script.OutputDataReceived += (_, e) => _output.Enqueue(e.Data);
+        _script.BeginOutputReadLine();
+        _script.BeginErrorReadLine();
+    }
+
+    private string WaitForLine(string start)
+    {
+        var watch = Stopwatch.StartNew();
+        while (watch.Elapsed < TimeSpan.FromSeconds(90))
+        {
+            var line = _output.FirstOrDefault(x => x?.StartsWith(start) == true);
+            if (line != null)
+                return line;
+            Thread.Sleep(200);
+        }
+
+        throw new TimeoutException($"No line starting with '{start}': {string.Join("\n", _output)}");
+    }
+
+    private static void AnswerMessageBox(string title)
+    {
+        using var xdotool = Process.Start("xdotool", $"search --sync --onlyvisible --name ^{title}$ windowfocus --sync key Return");
+        Assert.True(xdotool.WaitForExit(90_000));
+    }
+
+    [Fact]
+    public void ForcedUpdateDownloadsInstallsAndStartsTheSidekick()
+    {
+        var name = Release("9.1.0.0");
+        Release("1.5.0.0");
+
+        Start("forceupdate", "sidekickversion:1.0.0.0");
+
+        var msiexec = WaitForLine("msiexec");
+        Assert.Equal($"msiexec [/i] [/usr/share/VelroTia\\Cytenia Sidekick/{name}] [/passive] [/qb] [/norestart]", msiexec);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(_releases, name)), File.ReadAllBytes(Path.Combine(DownloadFolder, name)));
+
+        AnswerMessageBox("Info");
+        WaitForLine("edicloud:");
+        Assert.True(_script.WaitForExit(30_000));
+    }
+
+    [Fact]
+    public void NothingIsDownloadedWhenTheLatestVersionIsNotNewer()
+    {
+        var name = Release("0.9.0.0");
+
+        Start("forceupdate", "sidekickversion:1.0.0.0");
+
+        AnswerMessageBox("Info");
+        Assert.False(File.Exists(Path.Combine(DownloadFolder, name)));
+        Assert.DoesNotContain(_output, x => x?.StartsWith("msiexec") == true);
+    }
+}
