@@ -6,14 +6,18 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 updater="$root/001_CyteNiaToolsSidekickUpdater/src/bin/Debug/net48"
 server="$root/stubs/ApiServer/bin/Debug/net10.0"
+sidekick="$root/002_CyteNiaToolsSidekick/src/bin/Debug/net10.0-windows/Cytenia Sidekick.dll"
 
-if [ ! -f "$updater/Updater.exe" ] || [ ! -f "$server/ApiServer.dll" ]; then
+if [ ! -f "$updater/Updater.exe" ] || [ ! -f "$server/ApiServer.dll" ] || [ ! -f "$sidekick" ]; then
     dotnet build "$root/CyteNia.sln" >&2
 fi
 
 run=$(mktemp -d)
 cp -r "$updater/." "$root/stubs/host/." "$run/"
 ln -s "$run/edicloud" "$run/edicloud:"
+# The Sidekick's own assembly stands for the installed "Cytenia Sidekick.exe" beside the Updater, whose
+# file version the Updater reads when no sidekickversion: argument is given.
+cp "$sidekick" "$run/Cytenia Sidekick.exe"
 releases=${RELEASES:-$root/stubs/ApiServer/releases}
 mkdir -p "$releases"
 

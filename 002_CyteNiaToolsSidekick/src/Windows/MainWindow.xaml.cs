@@ -589,6 +589,65 @@ namespace CyteNia.Tools.Sidekick.Windows
             _openedApps.TryAdd(filePath, app);
         }
 
+        private void RemoveAppFromDictionary(string filePath)
+        {
+            _openedApps.TryRemove(filePath, out var _);
+        }
+
+        private bool OpenWordDoc(string filePath)
+        {
+            return OpenDoc(filePath, () =>
+            {
+                var app = new Microsoft.Office.Interop.Word.Application();
+                app.DocumentBeforeClose += (Microsoft.Office.Interop.Word.Document doc, ref bool cancel) => HandleBeforeCloseApp(doc, ref cancel);
+                app.Documents.Open(filePath);
+                app.Visible = true;
+                return app;
+            });
+        }
+
+        private bool OpenExcelDoc(string filePath)
+        {
+            return OpenDoc(filePath, () =>
+            {
+                var app = new Microsoft.Office.Interop.Excel.Application();
+                app.WorkbookBeforeClose += (Microsoft.Office.Interop.Excel.Workbook xls, ref bool cancel) => HandleBeforeCloseApp(xls, ref cancel);
+                app.Workbooks.Open(filePath);
+                app.Visible = true;
+                return app;
+            });
+        }
+
+        private bool OpenPowerPointDoc(string filePath)
+        {
+            return OpenDoc(filePath, () =>
+            {
+                var app = new Microsoft.Office.Interop.PowerPoint.Application();
+                app.PresentationBeforeClose += (Microsoft.Office.Interop.PowerPoint.Presentation ppt, ref bool cancel) => HandleBeforeCloseApp(ppt, ref cancel);
+                app.Presentations.Open(filePath);
+                app.Visible = Microsoft.Office.Core.MsoTriState.msoTrue;
+                return app;
+            });
+        }
+
+        /// <summary>
+        /// Each document opens in an Office application of its own, registered under the file's path
+        /// so the document's close can quit it. False, and logged, when the application fails.
+        /// </summary>
+        private bool OpenDoc(string filePath, Func<object> openApp)
+        {
+            try
+            {
+                AddAppToDictionary(filePath, openApp());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogHelper.LogElmah(ex);
+                return false;
+            }
+        }
+
         private FileViewModel GetFileDataFromArgs(string[] args)
         {
             var fileLink = args.LastOrDefault();

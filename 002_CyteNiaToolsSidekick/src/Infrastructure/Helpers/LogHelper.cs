@@ -20,7 +20,7 @@ namespace CyteNia.Tools.Sidekick.Infrastructure.Helpers
         /// async void: callers cannot await or observe failures, and the message box may show
         /// before or after the log is sent.
         /// </summary>
-        public static async void LogElmah(Exception exception, bool showMessage = false)
+        public static async void LogElmah(this Exception exception, bool showMessage = false)
         {
             // Captured before the try so the finally block can show it whatever fails inside.
             var message = exception.Message;
