@@ -70,10 +70,22 @@ public class UpdaterTests : IDisposable
         throw new TimeoutException($"No line starting with '{start}': {string.Join("\n", _output)}");
     }
 
-    private static void AnswerMessageBox(string title)
+    private static int XDoTool(string arguments)
     {
-        using var xdotool = Process.Start("xdotool", $"search --sync --onlyvisible --name ^{title}$ windowfocus --sync key Return");
+        using var xdotool = Process.Start("xdotool", arguments);
         Assert.True(xdotool.WaitForExit(90_000));
+        return xdotool.ExitCode;
+    }
+
+    private static void Act(string title, string action)
+    {
+        XDoTool($"search --sync --onlyvisible --name \"^{title}$\" windowfocus --sync {action}");
+    }
+
+    private static void AnswerInfo()
+    {
+        Act("Info", "key Return");
+        SpinWait.SpinUntil(() => XDoTool("search --onlyvisible --name ^Info$") != 0, 30_000);
     }
 
     [Fact]
@@ -88,19 +100,22 @@ public class UpdaterTests : IDisposable
         Assert.Equal($"msiexec [/i] [/usr/share/VelroTia\\Cytenia Sidekick/{name}] [/passive] [/qb] [/norestart]", msiexec);
         Assert.Equal(File.ReadAllBytes(Path.Combine(_releases, name)), File.ReadAllBytes(Path.Combine(DownloadFolder, name)));
 
-        AnswerMessageBox("Info");
+        AnswerInfo();
         WaitForLine("edicloud:");
         Assert.True(_script.WaitForExit(30_000));
     }
 
     [Fact]
-    public void NothingIsDownloadedWhenTheLatestVersionIsNotNewer()
+    public void NothingIsDownloadedWhenTheLatestVersionIsNotNewerAndTheButtonChecksAgain()
     {
         var name = Release("0.9.0.0");
 
         Start("forceupdate", "sidekickversion:1.0.0.0");
 
-        AnswerMessageBox("Info");
+        AnswerInfo();
+        // "Check for updates" sits at the bottom right of the window.
+        Act("Cytenia Sidekick Updater", "mousemove --window %1 331 104 click 1");
+        AnswerInfo();
         Assert.False(File.Exists(Path.Combine(DownloadFolder, name)));
         Assert.DoesNotContain(_output, x => x?.StartsWith("msiexec") == true);
     }

@@ -94,6 +94,21 @@ public class UtilitiesTests
     }
 
     [Fact]
+    public void ObjectDateRandomAndResourceHelpers()
+    {
+        var person = new Person();
+        person.SetPropertyValue("Name", "Al");
+        Assert.Equal("Al", person.GetPropertyValue<string>("Name"));
+        Assert.Null(person.GetPropertyValue("Missing"));
+
+        Assert.True(DateTime.Today.IsValid());
+        Assert.False(DateTime.MinValue.IsValid());
+
+        Assert.Matches("^[0-9]{6}$", RandomHelpers.GenerateRandomNumber(6));
+        Assert.Equal("CREATE TABLE A (Id INTEGER);\n", EmbeddedResourceHelper.Read("Tests.Scripts.TestMigration.001_first.sql"));
+    }
+
+    [Fact]
     public void SizesAreFormattedInBinaryUnits()
     {
         Assert.Equal("512 Bytes", 512L.ToSize(true));
