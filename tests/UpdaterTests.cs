@@ -10,8 +10,10 @@ namespace Tests;
 /// </summary>
 public class UpdaterTests : IDisposable
 {
-    // Mono's common application data folder, where MONO_IOMAP puts the Updater's download folder.
-    private const string DownloadFolder = "/usr/share/VelroTia/Cytenia Sidekick";
+    // Mono and .NET on Linux share the common application data folder; the Updater names its download
+    // folder there with a backslash, which MONO_IOMAP maps.
+    private static readonly string CommonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+    private static readonly string DownloadFolder = Path.Combine(CommonAppData, "VelroTia", "Cytenia Sidekick");
 
     private static readonly string Root = FindRoot(AppContext.BaseDirectory);
     private readonly string _releases = Directory.CreateTempSubdirectory().FullName;
@@ -97,7 +99,7 @@ public class UpdaterTests : IDisposable
         Start("forceupdate", "sidekickversion:1.0.0.0");
 
         var msiexec = WaitForLine("msiexec");
-        Assert.Equal($"msiexec [/i] [/usr/share/VelroTia\\Cytenia Sidekick/{name}] [/passive] [/qb] [/norestart]", msiexec);
+        Assert.Equal($"msiexec [/i] [{CommonAppData}/VelroTia\\Cytenia Sidekick/{name}] [/passive] [/qb] [/norestart]", msiexec);
         Assert.Equal(File.ReadAllBytes(Path.Combine(_releases, name)), File.ReadAllBytes(Path.Combine(DownloadFolder, name)));
 
         AnswerInfo();
