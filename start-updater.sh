@@ -4,16 +4,19 @@
 # "forceupdate sidekickversion:1.0.0.0". RELEASES names the server's releases folder.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
-updater="$root/001_CyteNiaToolsSidekickUpdater/src/bin/Debug/net48"
+sidekick_bin="$root/002_CyteNiaToolsSidekick/src/bin/Debug/net10.0-windows"
+# The self-contained Updater.exe that the Sidekick's build puts beside it, taken alone as its update check does.
+updater="$sidekick_bin/Updater.exe"
 server="$root/stubs/ApiServer/bin/Debug/net10.0"
-sidekick="$root/002_CyteNiaToolsSidekick/src/bin/Debug/net10.0-windows/Cytenia Sidekick.dll"
+sidekick="$sidekick_bin/Cytenia Sidekick.dll"
 
-if [ ! -f "$updater/Updater.exe" ] || [ ! -f "$server/ApiServer.dll" ] || [ ! -f "$sidekick" ]; then
+if [ ! -f "$updater" ] || [ ! -f "$server/ApiServer.dll" ] || [ ! -f "$sidekick" ]; then
     dotnet build "$root/CyteNia.sln" >&2
 fi
 
 run=$(mktemp -d)
-cp -r "$updater/." "$root/stubs/host/." "$run/"
+cp "$updater" "$run/"
+cp -r "$root/stubs/host/." "$run/"
 ln -s "$run/edicloud" "$run/edicloud:"
 # The Sidekick's own assembly stands for the installed "Cytenia Sidekick.exe" beside the Updater, whose
 # file version the Updater reads when no sidekickversion: argument is given.
