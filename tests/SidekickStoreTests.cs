@@ -39,7 +39,7 @@ public class SidekickStoreTests : IDisposable
         services.AddAutoMapper(x => x.AddProfile<MappingProfile>());
         services.AddDbContext<AppDbContext>((Action<DbContextOptionsBuilder>)null, ServiceLifetime.Scoped);
         services.AddSingleton(typeof(IGenericRepository<,>), typeof(GenericRepository<,>));
-        services.AddSignalRServiceBusHelper(x => x.ConnectionString = "Endpoint=sb://localhost/;SharedAccessKeyName=key;SharedAccessKey=a2V5");
+        services.AddSignalRServiceBusHelper(x => x.ConnectionString = "Endpoint=sb://localhost;SharedAccessKeyName=key;SharedAccessKey=a2V5;UseDevelopmentEmulator=true");
         services.AddSingleton<IFileQueryHandler, FileQueryHandler>();
         services.AddSingleton<IFileCommandHandler, FileCommandHandler>();
         services.AddSingleton<IUserPreferenceCommandHandler, UserPreferenceCommandHandler>();

@@ -15,7 +15,7 @@ public class UpdaterTests : IDisposable
     private static readonly string CommonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
     private static readonly string DownloadFolder = Path.Combine(CommonAppData, "VelroTia", "Cytenia Sidekick");
 
-    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+    internal static readonly string Root = FindRoot(AppContext.BaseDirectory);
     private readonly string _releases = Directory.CreateTempSubdirectory().FullName;
     private readonly ConcurrentQueue<string> _output = new();
     private readonly List<string> _downloads = new();
