@@ -38,10 +38,14 @@ public class UpdaterTests : IDisposable
         _downloads.ForEach(File.Delete);
     }
 
-    private string Release(string version)
+    private string Release(string version, bool opens = true)
     {
         var name = $"Cytenia Sidekick {version}.msi";
-        File.WriteAllBytes(Path.Combine(_releases, name), Enumerable.Range(0, 300_000).Select(i => (byte)(i * 7)).ToArray());
+        var bytes = Enumerable.Range(0, 300_000).Select(i => (byte)(i * 7)).ToArray();
+        // The installer stand-in opens only a compound file, as an .msi is.
+        if (opens)
+            new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 }.CopyTo(bytes, 0);
+        File.WriteAllBytes(Path.Combine(_releases, name), bytes);
         _downloads.Add(Path.Combine(DownloadFolder, name));
         return name;
     }
@@ -105,6 +109,19 @@ public class UpdaterTests : IDisposable
         AnswerInfo();
         WaitForLine("edicloud:");
         Assert.True(_script.WaitForExit(30_000));
+    }
+
+    [Fact]
+    public void AFailedInstallIsReportedAndTheSidekickIsNotStarted()
+    {
+        Release("9.1.0.0", opens: false);
+
+        Start("forceupdate", "sidekickversion:1.0.0.0");
+
+        WaitForLine("msiexec");
+        Act("Error", "key Return");
+        Assert.False(_script.WaitForExit(5_000));
+        Assert.DoesNotContain(_output, x => x?.StartsWith("edicloud:") == true);
     }
 
     [Fact]

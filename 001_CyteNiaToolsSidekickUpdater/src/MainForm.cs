@@ -192,9 +192,9 @@ public partial class MainForm : Form
             var fileName = Path.GetFileName(uri.LocalPath);
             _updateFilePath = Path.Combine(Config.CommonAppDataLocation, fileName);
 
-            var client = new HttpClient(messageHandler);
+            using var client = new HttpClient(messageHandler);
 
-            var result = await client.GetAsync(uri);
+            using var result = await client.GetAsync(uri);
 
             btnCheckUpdates.Enabled = true;
 
@@ -221,6 +221,7 @@ public partial class MainForm : Form
         }
         catch (Exception ex)
         {
+            btnCheckUpdates.Enabled = true;
             ex.LogElmah(true);
         }
     }
@@ -272,6 +273,14 @@ public partial class MainForm : Form
             process.WaitForExit();
 
             TopLevel = true;
+
+            // A failed or cancelled install keeps the Updater open for another try. 3010 is a
+            // finished install that waits for a restart, which /norestart leaves to the user.
+            if (process.ExitCode != 0 && process.ExitCode != 3010)
+            {
+                MessageBox.Show("Update installation failed.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
 
             MessageBox.Show("Update installed successfully.", "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
 

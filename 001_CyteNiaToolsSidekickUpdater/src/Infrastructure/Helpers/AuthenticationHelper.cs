@@ -51,6 +51,7 @@ public static class AuthenticationHelper
         using var content = new FormUrlEncodedContent(requestParams);
 
         var result = await client.PostAsync(accessTokenUrl, content);
+        result.EnsureSuccessStatusCode();
 
         if (result.IsSuccessStatusCode)
         {
