@@ -302,8 +302,8 @@ namespace CyteNia.Tools.Sidekick
                 {
                     while (true)
                     {
-                        // Polls once a second; the file is deleted only after a successful decrypt
-                        // and parse.
+                        // Polls once a second; the file is deleted after a successful decrypt and
+                        // parse, and also when its data fails either.
                         Thread.Sleep(1000);
                         if (File.Exists(_dumpFilePath))
                         {
@@ -324,9 +324,10 @@ namespace CyteNia.Tools.Sidekick
                             catch (IOException)
                             {
                             }
-                            catch (Exception)
+                            catch (Exception exception)
                             {
-                                throw;
+                                exception.LogElmah(false);
+                                File.Delete(_dumpFilePath);
                             }
                         }
                     }

@@ -293,7 +293,7 @@ namespace CyteNia.Tools.Sidekick.Windows
         {
             if (file != null)
             {
-                var fileStream = System.IO.File.Create(filePath);
+                using var fileStream = System.IO.File.Create(filePath);
                 // The source stream is rewound, so it must be seekable. An existing file at the
                 // path is overwritten.
                 file.Seek(0, SeekOrigin.Begin);
@@ -334,6 +334,9 @@ namespace CyteNia.Tools.Sidekick.Windows
                         }
                     } while (!isLocked);
 
+                    // Disposed on leaving, also when the upload or unlock throws, so the file is
+                    // not left locked.
+                    using (fileStream)
                     if (fileStream != null)
                     {
                         await UpdateFileStatus(fileData.Id, FileStatus.Uploading);
@@ -851,8 +854,25 @@ namespace CyteNia.Tools.Sidekick.Windows
 
                 if (fileData != null)
                 {
-                    UnlockFileAsync(fileData).ConfigureAwait(false);
-                    RemoveFileAsync(fileData).ConfigureAwait(false);
+                    DiscardAsync().ConfigureAwait(false);
+
+                    // The local record and file go only once the lock is released; otherwise the
+                    // file stays, marked Failed, as after a failed upload.
+                    async Task DiscardAsync()
+                    {
+                        try
+                        {
+                            if (await UnlockFileAsync(fileData))
+                                await RemoveFileAsync(fileData);
+                            else
+                                await UpdateFileStatus(fileData.Id, FileStatus.Failed);
+                        }
+                        catch (Exception ex)
+                        {
+                            await UpdateFileStatus(fileData.Id, FileStatus.Failed);
+                            LogHelper.LogElmah(ex);
+                        }
+                    }
                 }
             }
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Forms;
+using System.Windows.Media;
 
 namespace CyteNia.Tools.Sidekick.Infrastructure.Helpers
 {
@@ -12,15 +13,18 @@ namespace CyteNia.Tools.Sidekick.Infrastructure.Helpers
         /// </summary>
         public static void SetPositionFromMouse(Window window)
         {
+            // The cursor is in physical pixels; the window and screen sizes are in
+            // device-independent units, so the position is scaled to them.
             var position = Control.MousePosition;
+            var dpi = VisualTreeHelper.GetDpi(window);
 
             var screenHeight = SystemParameters.WorkArea.Height;
             var screenWidth = SystemParameters.PrimaryScreenWidth;
-            double left = position.X;
-            double top = position.Y;
+            double left = position.X / dpi.DpiScaleX;
+            double top = position.Y / dpi.DpiScaleY;
 
             // Only works for 2 screens
-            if (position.X > screenWidth)
+            if (left > screenWidth)
             {
                 left = screenWidth - window.Width;
                 top = screenHeight;
