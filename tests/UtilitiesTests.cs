@@ -91,6 +91,7 @@ public class UtilitiesTests
         Assert.Equal("with text", Described.WithText.GetEnumDescription());
         Assert.Equal("Plain", Described.Plain.GetEnumDescription());
         Assert.Equal("client_credentials", OAuthGrantType.ClientCredentials.GetEnumDescription());
+        Assert.Equal("5", ((Described)5).GetEnumDescription());
     }
 
     [Fact]
@@ -103,6 +104,9 @@ public class UtilitiesTests
 
         Assert.True(DateTime.Today.IsValid());
         Assert.False(DateTime.MinValue.IsValid());
+        // Puerto Rico keeps UTC-4 in the summers when other UTC-4 zones moved their clocks (Canada, Brazil).
+        Assert.Equal(new DateTime(2024, 7, 1, 12, 0, 0), DateTimeHelpers.ConvertToPRTimezone(new DateTime(2024, 7, 1, 16, 0, 0, DateTimeKind.Utc)));
+        Assert.Equal(new DateTime(1999, 12, 14, 12, 0, 0), DateTimeHelpers.ConvertToPRTimezone(new DateTime(1999, 12, 14, 16, 0, 0, DateTimeKind.Utc)));
 
         Assert.Matches("^[0-9]{6}$", RandomHelpers.GenerateRandomNumber(6));
         Assert.Equal("CREATE TABLE A (Id INTEGER);\n", EmbeddedResourceHelper.Read("Tests.Scripts.TestMigration.001_first.sql"));
@@ -136,6 +140,7 @@ public class UtilitiesTests
         Assert.Equal("\"/Date(86400000)/\"", JsonConvert.SerializeObject(new DateTimeOffset(day), converter));
 
         Assert.Equal(day, ReadDate("\"/Date(86400000)/\"", typeof(DateTime), null));
+        Assert.Equal(new DateTimeOffset(day), JsonConvert.DeserializeObject<DateTimeOffset>("\"/Date(86400000)/\"", converter));
         Assert.Equal(new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc), ReadDate("\"2020-01-01\"", typeof(DateTime), null));
         Assert.Equal(day, ReadDate("\"\"", typeof(DateTime), day));
         Assert.Throws<JsonException>(() => ReadDate("\"not a date\"", typeof(DateTime), null));

@@ -9,7 +9,8 @@ namespace BriteRa.Infrastructure.Utilities.Extensions
         {
             Type type = value.GetType();
             System.Reflection.FieldInfo fieldInfo = type.GetField(value.ToString());
-            var attribs = fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), true);
+            // A combination of flags or an undefined value has no field of its own and keeps its name.
+            var attribs = fieldInfo?.GetCustomAttributes(typeof(DescriptionAttribute), true) ?? Array.Empty<object>();
             return attribs.Length == 0 ? value.ToString() : ((DescriptionAttribute)attribs[0]).Description;
         }
     }

@@ -22,7 +22,7 @@ namespace BriteRa.Infrastructure.Utilities.Extensions
             if (string.IsNullOrWhiteSpace(authorizationToken))
                 return null;
 
-            return authorizationToken.Split("Bearer", StringSplitOptions.RemoveEmptyEntries).LastOrDefault().Trim();
+            return authorizationToken.Split("Bearer", StringSplitOptions.RemoveEmptyEntries).LastOrDefault()?.Trim();
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace BriteRa.Infrastructure.Utilities.Extensions
     {
         public static string ToSize(this long value, bool includeBytes = false)
         {
-            var unit = value >= 1000 ? (int)(Math.Floor(Math.Log10(value)) / 3) : 0;
+            var unit = value >= 1024 ? (int)(Math.Floor(Math.Log2(value)) / 10) : 0;
             return ToSize(value, (SizeUnits)unit, includeBytes);
         }
 

@@ -24,7 +24,8 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
         #region Public Methods
         public static DateTime ConvertToPRTimezone(DateTime dateTime)
         {
-            return TimeZoneInfo.ConvertTime(dateTime, GetTimeZoneInfo(utcOffsetHours: -4));
+            // Puerto Rico keeps UTC-4 all year; other zones at that offset move their clocks in summer.
+            return TimeZoneInfo.ConvertTime(dateTime, TimeZoneInfo.FindSystemTimeZoneById("America/Puerto_Rico"));
         }
         #endregion
     }

@@ -35,13 +35,14 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
             {
                 string value = reader?.Value?.ToString();
 
-                // Blank input returns the existing value unchanged, cast to the target type.
+                // Blank input returns the existing value unchanged, cast to the target type; none
+                // gives the type's default.
                 if (string.IsNullOrWhiteSpace(value))
                 {
                     if (objectType == typeof(DateTimeOffset))
-                        return (DateTimeOffset)existingValue;
+                        return (DateTimeOffset)(existingValue ?? default(DateTimeOffset));
                     if (objectType == typeof(DateTime))
-                        return (DateTime)existingValue;
+                        return (DateTime)(existingValue ?? default(DateTime));
 
                     return existingValue;
                 }
@@ -60,7 +61,9 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
                 else
                     throw new JsonException();
 
-                // The result is always a UTC DateTime, even when the target is DateTimeOffset.
+                // The result is a UTC DateTime, or a DateTimeOffset at UTC for such a target.
+                if ((Nullable.GetUnderlyingType(objectType) ?? objectType) == typeof(DateTimeOffset))
+                    return new DateTimeOffset(_epoch.AddMilliseconds(ticks));
                 return _epoch.AddMilliseconds(ticks);
             }
 

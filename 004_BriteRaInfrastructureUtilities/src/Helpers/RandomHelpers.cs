@@ -13,7 +13,7 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
                 max += "9";
             }
 
-            return RandomNumberGenerator.GetInt32(0, int.Parse(max)).ToString($"D{length}");
+            return RandomNumberGenerator.GetInt32(0, int.Parse(max) + 1).ToString($"D{length}");
         }
     }
 }
