@@ -111,9 +111,11 @@ namespace BriteRa.Services.SqlServer.Repositories
                 // Any failure in save or commit rolls back, then rethrows to the caller; the field
                 // is only cleared on success.
                 await this.trans.RollbackAsync(); //rollback al uncommitted changes
+                await this.trans.DisposeAsync();
                 throw;
             }
 
+            await this.trans.DisposeAsync();
             this.trans = null;
         }
 
@@ -145,6 +147,8 @@ namespace BriteRa.Services.SqlServer.Repositories
         /// </summary>
         public virtual async Task<bool> CreateRangeAsync(IEnumerable<TModel> models)
         {
+            // Enumerated once, so a lazily built sequence keeps the stamped objects.
+            models = models.ToList();
             foreach (TModel model in models)
                 if (model.HasProperty("DateCreated")) model.GetType().GetProperty("DateCreated").SetValue(model, DateTime.Now);
 
@@ -253,9 +257,10 @@ namespace BriteRa.Services.SqlServer.Repositories
 
         public virtual async Task DeleteAsync(Guid id)
         {
-            // ReadAsync yields null for an unknown id and that null is passed on to Remove.
+            // ReadAsync yields null for an unknown id, which then has nothing to delete.
             TModel model = await ReadAsync(id);
-            await DeleteAsync(model);
+            if (model != null)
+                await DeleteAsync(model);
         }
 
         public virtual async Task DeleteAsync(TModel model)

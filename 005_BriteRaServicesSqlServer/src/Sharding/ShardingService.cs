@@ -118,7 +118,8 @@ namespace BriteRa.Services.SqlServer.Sharding
 
         /// <summary>
         /// Opens a real connection only to read back the resolved string; the connection is
-        /// disposed on return.
+        /// disposed on return. The open connection's string no longer shows the password, so the
+        /// given one is put back.
         /// </summary>
         public string GetConnectionStringForEnvironment(
             SqlConnectionStringBuilder connstr,
@@ -129,7 +130,7 @@ namespace BriteRa.Services.SqlServer.Sharding
                 connstr, environmentId
                 );
 
-            return conn.ConnectionString;
+            return new SqlConnectionStringBuilder(conn.ConnectionString) { Password = connstr.Password }.ConnectionString;
         }
     }
 }
