@@ -39,14 +39,15 @@ namespace CyteNia.Services.SignalR.Infrastructure.Helpers
         #region Methods
         
         /// <summary>
-        /// Each call replaces the sender without disposing the previous one, so only the last
-        /// sender is disposed later.
+        /// Calls to the queue the held sender serves reuse it; a sender is created only for
+        /// another queue.
         /// </summary>
         private void InitQueueSender(ServiceBusQueue queue)
         {
             // The queue name sent to is the enum member's name, so renaming a member changes the
             // target queue.
-            _sender = _client.CreateSender(queue.ToString());
+            if (_sender?.EntityPath != queue.ToString())
+                _sender = _client.CreateSender(queue.ToString());
         }
 
         /// <summary>
@@ -141,11 +142,11 @@ namespace CyteNia.Services.SignalR.Infrastructure.Helpers
         }
 
         /// <summary>
-        /// This returns before disposal finishes, because the method is async void.
+        /// Waits for the asynchronous disposal, so the client and sender are closed on return.
         /// </summary>
-        public async void Dispose()
+        public void Dispose()
         {
-            await DisposeAsync().ConfigureAwait(false);
+            DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
 
         #endregion
