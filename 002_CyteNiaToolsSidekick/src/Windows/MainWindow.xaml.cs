@@ -298,8 +298,6 @@ namespace CyteNia.Tools.Sidekick.Windows
                 // path is overwritten.
                 file.Seek(0, SeekOrigin.Begin);
                 file.CopyTo(fileStream);
-                fileStream.Close();
-                fileStream.Dispose();
             }
         }
 
@@ -365,9 +363,6 @@ namespace CyteNia.Tools.Sidekick.Windows
                         {
                             await UpdateFileStatus(fileData.Id, FileStatus.Failed);
                         }
-
-                        fileStream.Close();
-                        fileStream.Dispose();
                     }
                 }
             }

@@ -111,11 +111,13 @@ namespace BriteRa.Services.SqlServer.Repositories
                 // Any failure in save or commit rolls back, then rethrows to the caller; the field
                 // is only cleared on success.
                 await this.trans.RollbackAsync(); //rollback al uncommitted changes
-                await this.trans.DisposeAsync();
                 throw;
             }
+            finally
+            {
+                await this.trans.DisposeAsync();
+            }
 
-            await this.trans.DisposeAsync();
             this.trans = null;
         }
 

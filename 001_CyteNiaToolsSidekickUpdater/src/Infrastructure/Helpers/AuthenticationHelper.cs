@@ -53,18 +53,15 @@ public static class AuthenticationHelper
         var result = await client.PostAsync(accessTokenUrl, content);
         result.EnsureSuccessStatusCode();
 
-        if (result.IsSuccessStatusCode)
+        var jsonResult = await result.Content.ReadAsStringAsync();
+
+        if (!string.IsNullOrWhiteSpace(jsonResult))
         {
-            var jsonResult = await result.Content.ReadAsStringAsync();
+            var authRes = JsonConvert.DeserializeObject<AzureAuthResponse>(jsonResult);
 
-            if (!string.IsNullOrWhiteSpace(jsonResult))
-            {
-                var authRes = JsonConvert.DeserializeObject<AzureAuthResponse>(jsonResult);
-
-                if (authRes != null)
-                    return (authRes.Access_Token,
-                        DateTime.UtcNow.AddSeconds(authRes.Expires_In));
-            }
+            if (authRes != null)
+                return (authRes.Access_Token,
+                    DateTime.UtcNow.AddSeconds(authRes.Expires_In));
         }
 
         return (null, DateTime.MinValue);
