@@ -9,13 +9,11 @@ public class Config
 
     private static string GetSidekickName()
     {
-        var sidekickAppName = "Cytenia Sidekick";
-
-        return sidekickAppName;
+        return "Cytenia Sidekick";
     }
 
     public static string CommonAppDataLocation => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"{cyteniaPath}");
+        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), cyteniaPath);
 
     #region Settings
 
@@ -23,8 +21,7 @@ public class Config
     {
         private static string GetSettingValue(string key)
         {
-            var section = Program.Configuration.GetSection($"Settings:{key}")?.Value;
-            return section;
+            return Program.Configuration.GetSection($"Settings:{key}")?.Value;
         }
 
         public static string CyteniaApiGatewayUrl => GetSettingValue("CyteniaApiGatewayUrl");

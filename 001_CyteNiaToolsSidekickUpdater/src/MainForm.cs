@@ -168,14 +168,14 @@ public partial class MainForm : Form
 
             messageHandler.HttpReceiveProgress += (_, args) =>
             {
-                var transferred = double.Parse(args.BytesTransferred.ToString());
-                var totalBytes = double.Parse(args.TotalBytes.GetValueOrDefault().ToString());
+                double transferred = args.BytesTransferred;
+                double totalBytes = args.TotalBytes.GetValueOrDefault();
 
                 if (totalBytes <= 0)
                     return;
 
                 var progress = transferred / totalBytes * 100;
-                var percentageInt = int.Parse(Math.Truncate(progress).ToString());
+                var percentageInt = (int)progress;
 
                 progressBar.BeginInvoke(new Action(() => { progressBar.Value = percentageInt; }));
 

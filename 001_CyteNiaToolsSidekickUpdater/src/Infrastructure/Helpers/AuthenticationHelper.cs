@@ -11,8 +11,8 @@ public static class AuthenticationHelper
 {
     public static async Task<string> GetAccessTokenAsync()
     {
-        var selection = await AuthenticateAsync();
-        return selection.Item1;
+        var authResult = await AuthenticateAsync();
+        return authResult.Item1;
     }
 
     public static async Task<(string, DateTime)> AuthenticateAsync()
