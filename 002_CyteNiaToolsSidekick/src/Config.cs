@@ -81,7 +81,7 @@ namespace CyteNia.Tools.Sidekick
             {
                 // Keys live under the "Settings" section, e.g. "AzureAd:ClientId" reads
                 // "Settings:AzureAd:ClientId"; a missing key yields null.
-                return (Application.Current as App).Configuration.GetSection("Settings:" + key)?.Value ?? null;
+                return (Application.Current as App).Configuration.GetSection("Settings:" + key)?.Value;
             }
 
             #endregion

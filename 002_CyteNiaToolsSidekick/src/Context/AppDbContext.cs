@@ -49,7 +49,7 @@ namespace CyteNia.Tools.Sidekick.Context
             // nothing was configured.
             if (!options.IsConfigured)
             {
-                _ = options.UseSqlite($"Data Source={DbPath}");
+                options.UseSqlite($"Data Source={DbPath}");
             }
 
             base.OnConfiguring(options);
@@ -58,7 +58,7 @@ namespace CyteNia.Tools.Sidekick.Context
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             // A case-sensitive collation, so names differing only in letter case stay distinct.
-            _ = modelBuilder.UseCollation("SQL_Latin1_General_CP1_CS_AS");
+            modelBuilder.UseCollation("SQL_Latin1_General_CP1_CS_AS");
             base.OnModelCreating(modelBuilder);
         }
     }

@@ -422,10 +422,8 @@ namespace CyteNia.Tools.Sidekick.Windows
 
         public async Task<DTOs.Responses.GetUserPreferenceResponse> GetUserPreferences()
         {
-            var currentUserResponse = await AuthenticationHelper.GetUserIdAsync();
-            var userPreferences = await _userPreferenceQH.GetAsync(currentUserResponse);
-
-            return userPreferences;
+            var userId = await AuthenticationHelper.GetUserIdAsync();
+            return await _userPreferenceQH.GetAsync(userId);
         }
 
         public async Task OpenFile(FileViewModel fileData)
@@ -699,9 +697,7 @@ namespace CyteNia.Tools.Sidekick.Windows
 
         private MessageBoxResult ShowUnsavedMessageBox(string fileName)
         {
-            var r = MessageBox.Show($"Do you want to save the changes you made to {fileName}?", "Save changes", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly);
-
-            return r;
+            return MessageBox.Show($"Do you want to save the changes you made to {fileName}?", "Save changes", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly);
         }
 
         /// <summary>

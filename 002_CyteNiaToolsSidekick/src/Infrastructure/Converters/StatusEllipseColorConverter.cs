@@ -18,7 +18,7 @@ namespace CyteNia.Tools.Sidekick.Infrastructure.Converters
             if (value is not FileViewModel file)
                 return null;
 
-            var value2 = file.Status switch
+            var resourceKey = file.Status switch
             {
                 FileStatus.Uploading => "PositivePrimaryBrush",
                 FileStatus.Failed => "NegativeTertiaryBrush",
@@ -26,7 +26,7 @@ namespace CyteNia.Tools.Sidekick.Infrastructure.Converters
                 _ => "SemanticBlueBrush"
             };
             // Returns null if the resource key is absent, leaving the dot unpainted.
-            return Application.Current.Resources[value2];
+            return Application.Current.Resources[resourceKey];
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
