@@ -19,7 +19,7 @@ namespace BriteRa.Infrastructure.Utilities.Extensions
             if (unit == SizeUnits.Bytes || !includeBytes)
                 return size;
 
-            return size = size + " (" + string.Format("{0:n0}", value) + " bytes)";
+            return size + " (" + string.Format("{0:n0}", value) + " bytes)";
         }
     }
 }

@@ -120,12 +120,10 @@ namespace BriteRa.Infrastructure.Utilities.Extensions
             if (string.IsNullOrWhiteSpace(value) || string.IsNullOrWhiteSpace(key))
                 return null;
 
-            Dictionary<string, string> prj = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { key, HttpUtility.HtmlEncode(value) }
             };
-
-            return prj;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
         {
             using (HttpClient client = new HttpClient())
             {
-                Dictionary<string, string> d = new Dictionary<string, string>
+                Dictionary<string, string> requestParams = new Dictionary<string, string>
                 {
                     { "Content-Type", "application/x-www-form-urlencoded" },
                     { "client_id", clientId },
@@ -24,12 +24,12 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
                 };
 
                 if (!string.IsNullOrWhiteSpace(resource))
-                    d.Add("resource", resource);
+                    requestParams.Add("resource", resource);
 
                 if (!string.IsNullOrWhiteSpace(scope))
-                    d.Add("scope", scope);
+                    requestParams.Add("scope", scope);
 
-                using (FormUrlEncodedContent content = new FormUrlEncodedContent(d))
+                using (FormUrlEncodedContent content = new FormUrlEncodedContent(requestParams))
                 {
                     HttpResponseMessage response = await client.PostAsync(accessTokenUrl, content);
                     if (response.IsSuccessStatusCode)
@@ -38,8 +38,8 @@ namespace BriteRa.Infrastructure.Utilities.Helpers
 
                         if (!string.IsNullOrWhiteSpace(result))
                         {
-                            AzureAuthResponse d2 = JsonConvert.DeserializeObject<AzureAuthResponse>(result);
-                            return d2?.Access_Token;
+                            AzureAuthResponse authResponse = JsonConvert.DeserializeObject<AzureAuthResponse>(result);
+                            return authResponse?.Access_Token;
                         }
                     }
                 }
