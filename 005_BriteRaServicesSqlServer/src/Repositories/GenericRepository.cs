@@ -189,11 +189,9 @@ namespace BriteRa.Services.SqlServer.Repositories
         {
             // Not executed here; the caller composes and runs the query, and the context must
             // still be alive then.
-            var d = predicate == null
+            return predicate == null
                 ? _ctx.Set<TModel>()
                 : _ctx.Set<TModel>().Where(predicate);
-
-            return d;
         }
 
         /// <summary>
@@ -201,11 +199,9 @@ namespace BriteRa.Services.SqlServer.Repositories
         /// </summary>
         public virtual async Task<List<TModel>> ReadAllAsync(Expression<Func<TModel, bool>> predicate = null)
         {
-            var d = predicate == null
+            return predicate == null
                 ? await _ctx.Set<TModel>().ToListAsync()
                 : await _ctx.Set<TModel>().Where(predicate).ToListAsync();
-
-            return d;
         }
 
         /// <summary>
@@ -213,11 +209,9 @@ namespace BriteRa.Services.SqlServer.Repositories
         /// </summary>
         public virtual async Task<int> CountAsync(Expression<Func<TModel, bool>> predicate = null)
         {
-            var d = predicate == null
+            return predicate == null
                 ? await _ctx.Set<TModel>().CountAsync()
                 : await _ctx.Set<TModel>().CountAsync(predicate);
-
-            return d;
         }
 
         /// <summary>
@@ -225,11 +219,9 @@ namespace BriteRa.Services.SqlServer.Repositories
         /// </summary>
         public virtual async Task<bool> AnyAsync(Expression<Func<TModel, bool>> predicate = null)
         {
-            var d = predicate == null
+            return predicate == null
                 ? await _ctx.Set<TModel>().AnyAsync()
                 : await _ctx.Set<TModel>().AnyAsync(predicate);
-
-            return d;
         }
 
         #endregion
