@@ -4,7 +4,7 @@
 # "forceupdate sidekickversion:1.0.0.0". RELEASES names the server's releases folder.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
-sidekick_bin="$root/002_CyteNiaToolsSidekick/src/bin/Debug/net10.0-windows"
+sidekick_bin="$root/src/CyteNia.Tools.Sidekick/bin/Debug/net10.0-windows"
 # The self-contained Updater.exe that the Sidekick's build puts beside it, taken alone as its update check does.
 updater="$sidekick_bin/Updater.exe"
 server="$root/stubs/ApiServer/bin/Debug/net10.0"
